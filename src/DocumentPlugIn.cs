@@ -1,16 +1,10 @@
 using System;
 using System.Text;
-using Topobase.Xml;
 using Topobase.Data;
 using Topobase.Forms;
-using Topobase.Forms.Controls;
-using Topobase.Data.Provider;
 
 using Topobase.Data.Doc;
-using Topobase.Licensing;
-using Topobase.Data.Doc.Metadata;
 using Topobase.Data.Doc.Topologies;
-using Topobase.Data.Doc.Tabulation;
 
 using Topobase.Forms.Events;
 using System.Windows.Forms;
