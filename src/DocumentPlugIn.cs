@@ -201,8 +201,9 @@ namespace Evneno.CountryKit.Water
                 }
 
                 frmProgress = new CFrmProgress();
-                // The stage labels count up to 23, and the bar advances once per label.
-                frmProgress.pBar.Maximum = 17;
+                // The stage labels count up to 23, and the bar advances once per label, so it is
+                // full at the last one.
+                frmProgress.pBar.Maximum = 23;
 
                 FeatureClass fcHydraulicKnot = oConnection.FeatureClasses["WA_HYDRAULIC_KNOT"];
                 FeatureClass fcDrainageStructure = oConnection.FeatureClasses["WA_V_630_LEITUNGSKNOTEN"];
@@ -413,8 +414,6 @@ namespace Evneno.CountryKit.Water
                     featureHydraulicSection.Attributes["DATE_MODIFICATION"].Value = featurePipe.Attributes["DATE_MODIFICATION"].Value;
                     fcHydraulicSection.InsertFeature(ref featureHydraulicSection);
                 }
-                oCommand = new Command(sb.ToString(), oConnection);
-                oCommand.ExecuteNonQuery();
 
                 hlpProgressPerformStep(frmProgress, CMessage.Get("EXECUTED_PHASE_1") + " 14 " + CMessage.Get("EXECUTED_PHASE_2") + " 23 " + CMessage.Get("EXECUTED_PHASE_3"));
                 sb = new StringBuilder();
