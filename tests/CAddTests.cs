@@ -11,6 +11,7 @@ namespace Evneno.CountryKit.Water.Tests
         private const string SECTIONS = "SELECT s.NAME_NUMBER, s.REFERENCE_LENGTH, s.REFERENCE_DIAMETER, CAST(s.DATE_MODIFICATION AS CHAR), f.NAME_NUMBER, t.NAME_NUMBER, p.FID " +
             "FROM WA_HYDRAULIC_SECTION s LEFT JOIN WA_HYDRAULIC_KNOT f ON f.FID = s.FROM_HYDRAULIC_KNOT LEFT JOIN WA_HYDRAULIC_KNOT t ON t.FID = s.TO_HYDRAULIC_KNOT " +
             "LEFT JOIN WA_PIPE p ON p.FID_HYDRAULIC_SECTION = s.FID ORDER BY s.NAME_NUMBER";
+        private const string SECTION_KNOTS = "SELECT FID, FROM_HYDRAULIC_KNOT, TO_HYDRAULIC_KNOT FROM WA_HYDRAULIC_SECTION ORDER BY FID";
 
         public CAddTests()
         {
@@ -42,10 +43,10 @@ namespace Evneno.CountryKit.Water.Tests
         public void AddAgainKeepsNetwork()
         {
             Click("Add", DialogResult.Yes).Dispose();
-            string network = Network() + Rows("SELECT FID, FROM_HYDRAULIC_KNOT, TO_HYDRAULIC_KNOT FROM WA_HYDRAULIC_SECTION ORDER BY FID");
+            string network = Network() + Rows(SECTION_KNOTS);
 
             CFrmProgress frmProgress = Click("Add", DialogResult.Yes);
-            Assert.Equal(network, Network() + Rows("SELECT FID, FROM_HYDRAULIC_KNOT, TO_HYDRAULIC_KNOT FROM WA_HYDRAULIC_SECTION ORDER BY FID"));
+            Assert.Equal(network, Network() + Rows(SECTION_KNOTS));
             Assert.Equal(CMessage.Get("OPERATION_TERMINATED_WITH_SUCCESS"), frmProgress.lbState.Text);
         }
 

@@ -20,7 +20,7 @@ namespace Evneno.CountryKit.Water.Tests
     {
         public static readonly string[] POINT_CLASSES = { "WA_VALVE", "WA_HYDRANT", "WA_ARMATURE", "WA_HOUSE_CONNECTOR", "WA_FITTING", "WA_SAMPLE", "WA_FACILITY", "WA_RESERVOIR", "WA_SOURCE" };
 
-        protected readonly TBConnection m_connection = new TBConnection(Environment.GetEnvironmentVariable("TOPOBASE_CONNECTION"));
+        private readonly TBConnection m_connection = new TBConnection(Environment.GetEnvironmentVariable("TOPOBASE_CONNECTION"));
         private readonly MySqlConnection m_db = new MySqlConnection(Environment.GetEnvironmentVariable("TOPOBASE_CONNECTION"));
         private DialogResult m_answer;
 
