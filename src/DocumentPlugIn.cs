@@ -206,7 +206,7 @@ namespace Evneno.CountryKit.Water
                 frmProgress.pBar.Maximum = 23;
 
                 FeatureClass fcHydraulicKnot = oConnection.FeatureClasses["WA_HYDRAULIC_KNOT"];
-                FeatureClass fcDrainageStructure = oConnection.FeatureClasses["WA_V_630_LEITUNGSKNOTEN"];
+                FeatureClass fcJunction = oConnection.FeatureClasses["WA_V_630_LEITUNGSKNOTEN"];
                 FeatureClass fcHydraulicSection = oConnection.FeatureClasses["WA_HYDRAULIC_SECTION"];
                 FeatureClass fcPipe = oConnection.FeatureClasses["WA_PIPE"];
 
@@ -230,18 +230,18 @@ namespace Evneno.CountryKit.Water
                 // on a second run. Nothing in this method writes HYDRAULISCHER_KNOTENREF back, so
                 // these junctions still read as unlinked afterwards.
                 sb.Append("HYDRAULISCHER_KNOTENREF is null");
-                FeatureList listDrainageStructure = fcDrainageStructure.GetFeatures(sb.ToString());
-                foreach (Feature featureDrainageStructure in listDrainageStructure)
+                FeatureList listJunction = fcJunction.GetFeatures(sb.ToString());
+                foreach (Feature featureJunction in listJunction)
                 {
                     Feature featureHydraulicKnot = fcHydraulicKnot.CreateFeature();
-                    featureHydraulicKnot.Geometry = featureDrainageStructure.Geometry;
+                    featureHydraulicKnot.Geometry = featureJunction.Geometry;
                     // NAME_NUMBER holds the junction FID. The point-feature updates that follow
                     // join on it, through WA_POINT.FID, to find the knot. Changing what is stored
                     // here breaks those joins.
-                    featureHydraulicKnot.Attributes["NAME_NUMBER"].Value = featureDrainageStructure.FID;
+                    featureHydraulicKnot.Attributes["NAME_NUMBER"].Value = featureJunction.FID;
                     featureHydraulicKnot.Attributes["ID_KNOT_TYPE"].Value = 1;
 
-                    string LETZTE_AENDERUNG = featureDrainageStructure.Attributes["LETZTE_AENDERUNG"].ValueString;
+                    string LETZTE_AENDERUNG = featureJunction.Attributes["LETZTE_AENDERUNG"].ValueString;
                     // An empty or blank LETZTE_AENDERUNG becomes a null date. Any other text must
                     // be exactly eight digits in year-month-day order, such as 20120315. Otherwise
                     // ParseExact throws, and the whole run stops at the catch with the knots
