@@ -192,7 +192,7 @@ namespace Evneno.CountryKit.Water
 
                 // The populate step stops before any change when the WA topology is not
                 // initialized. The later queries read connections from WA_CONN.
-                Topobase.Data.Doc.Topologies.Topology oTopology = oConnection.Topologies.Get("WA");
+                Topology oTopology = oConnection.Topologies.Get("WA");
 
                 if (!oTopology.Initialized)
                 {
