@@ -227,8 +227,8 @@ namespace Evneno.CountryKit.Water
                 hlpProgressPerformStep(frmProgress, CMessage.Get("EXECUTED_PHASE_1") + " 2 " + CMessage.Get("EXECUTED_PHASE_2") + " 23 " + CMessage.Get("EXECUTED_PHASE_3"));
                 sb = new StringBuilder();
                 // Only junctions without a knot reference get a new knot, which avoids duplicates
-                // on a second run. Nothing in this method writes HYDRAULISCHER_KNOTENREF back, so
-                // these junctions still read as unlinked afterwards.
+                // on a second run. HYDRAULISCHER_KNOTENREF is the point feature's FID_HYDRAULIC_KNOT,
+                // which stages 3 to 11 set, so these junctions read as linked afterwards.
                 sb.Append("HYDRAULISCHER_KNOTENREF is null");
                 FeatureList listJunction = fcJunction.GetFeatures(sb.ToString());
                 foreach (Feature featureJunction in listJunction)
